@@ -1,0 +1,7 @@
+namespace HoudiniLite
+{
+    public class NodeCanvasSaveHelper
+    {
+        public static System.Action<string> OnSaveCanvas;
+    }
+}

@@ -1,0 +1,11 @@
+namespace HoudiniLite
+{
+    public enum PolygonType
+    {
+        Triangle,
+        Quad,
+        TriangleStrip,
+        QuadStrip,
+        TriangleFan,
+    }
+}

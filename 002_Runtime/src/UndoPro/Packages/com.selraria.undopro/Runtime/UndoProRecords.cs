@@ -1,0 +1,9 @@
+namespace UndoPro
+{
+
+    public class UndoProRecords : UnityEngine.MonoBehaviour
+    {
+
+    }
+
+}
