@@ -1,7 +1,5 @@
-using UnityEngine.Assertions;
 using UnityEngine;
 using System;
-using ProceduralToolkit;
 using RapidGUI;
 using NodeEditorFramework;
 

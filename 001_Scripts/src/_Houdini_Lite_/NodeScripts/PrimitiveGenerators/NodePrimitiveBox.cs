@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Design;
 using System.Linq;
 using NodeEditorFramework;
-using NodeEditorFramework.Utilities;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 namespace HoudiniLite
 {

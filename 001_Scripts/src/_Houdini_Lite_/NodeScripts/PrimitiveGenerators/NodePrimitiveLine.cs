@@ -1,8 +1,6 @@
 using System.Linq;
 using NodeEditorFramework;
-using NodeEditorFramework.Utilities;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 namespace HoudiniLite
 {

@@ -1,5 +1,4 @@
 using NodeEditorFramework;
-using NodeEditorFramework.Utilities;
 using UnityEngine;
 
 namespace HoudiniLite

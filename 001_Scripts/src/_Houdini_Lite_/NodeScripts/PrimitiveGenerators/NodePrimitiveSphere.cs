@@ -1,6 +1,5 @@
 using System.Linq;
 using NodeEditorFramework;
-using NodeEditorFramework.Utilities;
 using UnityEngine;
 
 namespace HoudiniLite

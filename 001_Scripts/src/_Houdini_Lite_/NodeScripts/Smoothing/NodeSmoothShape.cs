@@ -1,5 +1,4 @@
 using NodeEditorFramework;
-using NodeEditorFramework.Utilities;
 using RapidGUI;
 using UnityEngine;
 
@@ -56,7 +55,7 @@ namespace HoudiniLite
 			Polygon[] polys = meshData.GetPolygons();
 			
 			for (int i = 0; i < polys.Length; i++)
-				polys[i].SetSmoothingGroup(m_SmoothingGroup);
+				polys[i].SetSmoothingGroup(m_SmoothingGroup, true);
 			
 			//Send mesh data
 			if (m_DataOut)

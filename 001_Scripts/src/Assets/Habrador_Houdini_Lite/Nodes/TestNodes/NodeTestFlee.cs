@@ -1,6 +1,5 @@
 using UnityEngine;
 using NodeEditorFramework;
-using PolyParser;
 using RapidGUI;
 
 namespace HoudiniLite

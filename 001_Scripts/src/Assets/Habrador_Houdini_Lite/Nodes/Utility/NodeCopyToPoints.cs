@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System;
 using UnityEngine;
 using NodeEditorFramework;
-using ProceduralToolkit;
+using System.ComponentModel;
 using RapidGUI;
 
 namespace HoudiniLite

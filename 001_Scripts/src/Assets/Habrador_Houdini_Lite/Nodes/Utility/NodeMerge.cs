@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using NodeEditorFramework;
-using ProceduralToolkit;
+using System.ComponentModel;
 
 namespace HoudiniLite
 {

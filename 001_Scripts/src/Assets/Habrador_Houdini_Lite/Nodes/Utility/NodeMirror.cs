@@ -1,6 +1,6 @@
 using UnityEngine;
 using NodeEditorFramework;
-using ProceduralToolkit;
+using System.ComponentModel;
 using RapidGUI;
 
 namespace HoudiniLite

@@ -1,6 +1,5 @@
 using HoudiniLite;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 public class SkateRampEditor : MonoBehaviour
 {
