@@ -1,0 +1,43 @@
+using System;
+using HoudiniLite;
+using NodeEditorFramework;
+using UnityEngine;
+using Xunit;
+
+// The engine, the editor state and the expression context are static, as in Unity: one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace HoudiniLite.Tests
+{
+    /// <summary>What the editor does: a canvas, nodes created and wired on it.</summary>
+    public static class Graph
+    {
+        public static Procedural3DCanvas NewCanvas()
+        {
+            Host.NewScene();
+            NodeEditor.curEditorState = new NodeEditorState();
+            return NodeCanvas.CreateCanvas<Procedural3DCanvas>();
+        }
+
+        public static T Add<T>(this Procedural3DCanvas canvas) where T : Node => Node.Create<T>(canvas);
+
+        /// <summary>Connects output port <paramref name="outIndex"/> of one node to input port <paramref name="inIndex"/> of another.</summary>
+        public static void Connect(Node from, Node to, int outIndex = 0, int inIndex = 0) =>
+            to.inputPorts[inIndex].ApplyConnection(from.outputPorts[outIndex]);
+
+        public static T Param<T>(this BaseNode node, string name) where T : CompiledBaseParameter =>
+            node.GetRegisteredParameter<T>(name);
+
+        /// <summary>Sets a registered parameter's expression.</summary>
+        public static void Set(this BaseNode node, string name, string expression) =>
+            node.GetRegisteredParameter<CompiledBaseParameter>(name).SetValue(expression);
+
+        /// <summary>Makes the node the view node and computes the whole canvas.</summary>
+        public static GeometryData View(this Procedural3DCanvas canvas, BaseNode node)
+        {
+            NodeEditorCallbacks.OnSetViewNode(node);
+            canvas.TraverseAll();
+            return canvas.GetResult();
+        }
+    }
+}
