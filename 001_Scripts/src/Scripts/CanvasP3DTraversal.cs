@@ -108,7 +108,7 @@ namespace HoudiniLite
                 return true;
             }
 
-            if (node.ancestorsCalculated() && node.Calculate())
+            if (node.ancestorsCalculated() && ((node as BaseNode)?.CalculateOrPass() ?? node.Calculate()))
             {            // Check if all previous Nodes are calculated and the result is true
                 node.calculated = true;
                 workList.Remove(node);
@@ -158,7 +158,7 @@ namespace HoudiniLite
             if (!endNode.calculated)
                 anyCalculated = true;
 
-            if (anyCalculated && endNode.Calculate())
+            if (anyCalculated && (baseNode?.CalculateOrPass() ?? endNode.Calculate()))
             {
                 endNode.calculated = true;
                 Debug.Log("Calculated " + endNode.Title);

@@ -331,6 +331,22 @@ namespace HoudiniLite
             m_CopyResult = copyResult;
         }
 
+        /// <summary>
+        /// Calculates the node, or when it is passed through hands its first input on unchanged
+        /// </summary>
+        public bool CalculateOrPass()
+        {
+            if (!m_Pass)
+                return Calculate();
+
+            object value = inputPorts.Count > 0 && inputPorts[0].connected() ?
+                ((ValueConnectionKnob)inputPorts[0]).GetValue<object>() : null;
+            foreach (ValueConnectionKnob port in outputPorts)
+                port.SetValue(value);
+            SetResult(value as GeometryData);
+            return true;
+        }
+
         protected void SetResult(GeometryData result)
         {
             if (m_CopyResult)
@@ -430,6 +446,11 @@ namespace HoudiniLite
                 if (!GUI.GetNameOfFocusedControl().Equals(ctrlName))
                 {
                     m_EditingName = false;
+                    if (m_TempInstanceName != m_InstanceName && m_CanvasP3D.IsNameValid(m_TempInstanceName))
+                    {
+                        m_CanvasP3D.RemoveNode(m_InstanceName);
+                        m_InstanceName = m_CanvasP3D.RegisterNode(m_TempInstanceName, this);
+                    }
                     m_TempInstanceName = m_InstanceName;
                     if (Event.current.type == EventType.Repaint)
                     {
