@@ -141,7 +141,10 @@ namespace HoudiniLite
                     case SortType.zPos:
                         return (Comparer<float>.Default.Compare(x.Item1.Position.z, y.Item1.Position.z));
                     case SortType.Value:
-                        return (Comparer<int>.Default.Compare(x.Item2, y.Item2));
+                        m_Value.DataForwarder.SetIndex(x.Item2);
+                        float value = m_Value;
+                        m_Value.DataForwarder.SetIndex(y.Item2);
+                        return (Comparer<float>.Default.Compare(value, m_Value));
                     case SortType.AttributeF:
                         return (Comparer<float>.Default.Compare(x.Item1.GetFloat(m_AttributeHash), y.Item1.GetFloat(m_AttributeHash)));
                     case SortType.AttributeI:
