@@ -406,12 +406,14 @@ namespace HoudiniLite
 
                 if (keepBack)
                 {
-                    Polygon back = polys[i];
+                    Polygon back = new Polygon(polys[i].PolyType, newIndices, newIndices.Count, segmentCount);
+                    newIndices.AddRange(firstLine);
                     back.FlipTriangles();
                     allPolys.Add(back);
                 }
 
-                Polygon front = polys[i];
+                Polygon front = new Polygon(polys[i].PolyType, newIndices, newIndices.Count, segmentCount);
+                newIndices.AddRange(newBackPts);
                 allPolys.Add(front);
                 Polygon[] newPolys = new Polygon[polys[i].Indices.Count * divisions];
 
