@@ -706,7 +706,7 @@ namespace HoudiniLite
                     continue;
                 }
 
-                var numEdges = shapes[l][0].GetVertices().Length;
+                var numEdges = shapes[l][0].Lines.Sum(line => line.Count - 1);
 
                 var loopLen = shapes[l].Length - (closed[l] | connectAlternated ? 0 : 1);
 
