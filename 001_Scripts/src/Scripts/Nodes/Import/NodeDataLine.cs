@@ -55,8 +55,8 @@ namespace HoudiniLite
 
             if (UnityEngine.GUILayout.Button("Update Positions"))
             {
-                canvas.OnNodeChange(this);
                 m_Points = GetPointsFromTransform();
+                canvas.OnNodeChange(this);
             }
 
             m_CloseLine = UnityEngine.GUILayout.Toggle(m_CloseLine, "Close Line");
