@@ -146,6 +146,7 @@ namespace HoudiniLite
                 for (int j = start; j < indices.Length + start; j++)
                 {
                     int index = j % indices.Length;
+                    if (j == indices.Length && m_Lines[i].Closed) continue; // A closed line's last index is its first
 
                     if (mapping[indices[index]] == -1)
                     {
