@@ -4,14 +4,13 @@ using System.Linq;
 using NodeEditorFramework;
 using UnityEngine;
 using Xunit;
+using static HoudiniLite.Tests.Graph;
 
 namespace HoudiniLite.Tests
 {
     public class AttributeFlowNodeTests
     {
         static readonly int s_Hash = "attribute".GetHashCode();
-
-        static GeometryData Out(Node n) => ((ValueConnectionKnob)n.outputPorts[0]).GetValue<GeometryData>();
 
         /// <summary>Queues label/value pairs (null: a press), draws the node's inspector once, views the node.</summary>
         static GeometryData Inspect(Procedural3DCanvas canvas, BaseNode node, params object[] input)

@@ -2,12 +2,12 @@ using System.Linq;
 using NodeEditorFramework;
 using UnityEngine;
 using Xunit;
+using static HoudiniLite.Tests.Graph;
 
 namespace HoudiniLite.Tests
 {
     public class ConditionalGroupNodeTests
     {
-        static GeometryData Out(Node n) => ((ValueConnectionKnob)n.outputPorts[0]).GetValue<GeometryData>();
         static bool[] Group1(GeometryData g) => g.GetVertices().Select(v => v.GetGroup("Group 1".GetHashCode())).ToArray();
 
         static void AssertNullWithoutInput(Procedural3DCanvas canvas, BaseNode node)

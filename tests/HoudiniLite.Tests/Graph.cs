@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using HoudiniLite;
 using NodeEditorFramework;
 using UnityEngine;
@@ -28,9 +29,25 @@ namespace HoudiniLite.Tests
         public static T Param<T>(this BaseNode node, string name) where T : CompiledBaseParameter =>
             node.GetRegisteredParameter<T>(name);
 
-        /// <summary>Sets a registered parameter's expression.</summary>
-        public static void Set(this BaseNode node, string name, string expression) =>
-            node.GetRegisteredParameter<CompiledBaseParameter>(name).SetValue(expression);
+        /// <summary>Sets a registered parameter's expression; "x;y;z" sets a vector parameter's components.</summary>
+        public static void Set(this BaseNode node, string name, string expression)
+        {
+            var values = expression.Split(';');
+            for (int i = 0; i < values.Length; i++)
+                node.GetRegisteredParameter<CompiledBaseParameter>(values.Length > 1 ? name + "xyz"[i] : name).SetValue(values[i]);
+        }
+
+        /// <summary>The value on a node's first output knob.</summary>
+        public static GeometryData Out(Node node) => ((ValueConnectionKnob)node.outputPorts[0]).GetValue<GeometryData>();
+
+        public static Vector3 V(float x, float y, float z) => new Vector3(x, y, z);
+
+        public static void Near(Vector3 expected, Vector3 actual) =>
+            Assert.True((expected - actual).magnitude < 1e-4f, expected + " != " + actual);
+
+        /// <summary>The positions are the expected ones, in order (Unity's approximate ==).</summary>
+        public static void Is(Vector3[] actual, params Vector3[] expected) =>
+            Assert.True(expected.Length == actual.Length && expected.Zip(actual).All(p => p.First == p.Second), string.Join(" ", actual));
 
         /// <summary>Makes the node the view node and computes the whole canvas.</summary>
         public static GeometryData View(this Procedural3DCanvas canvas, BaseNode node)

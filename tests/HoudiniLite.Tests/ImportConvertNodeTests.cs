@@ -3,13 +3,12 @@ using System.Linq;
 using NodeEditorFramework;
 using UnityEngine;
 using Xunit;
+using static HoudiniLite.Tests.Graph;
 
 namespace HoudiniLite.Tests
 {
     public class ImportConvertNodeTests
     {
-        static GeometryData Out(Node n) => ((ValueConnectionKnob)n.outputPorts[0]).GetValue<GeometryData>();
-
         static GeometryData Inspect(Procedural3DCanvas canvas, BaseNode node, string label, object value = null)
         {
             Host.Queue(label, value);

@@ -3,16 +3,12 @@ using HoudiniLite;
 using NodeEditorFramework;
 using UnityEngine;
 using Xunit;
+using static HoudiniLite.Tests.Graph;
 
 namespace HoudiniLite.Tests
 {
     public class LineNodeTests
     {
-        static Vector3 V(float x, float y, float z) => new Vector3(x, y, z);
-
-        static void Is(Vector3[] actual, params Vector3[] expected) =>
-            Assert.True(expected.Length == actual.Length && expected.Zip(actual).All(p => p.First == p.Second), string.Join(" ", actual));
-
         static NodePrimitiveLine Line(Procedural3DCanvas c, BaseNode to)
         {
             var line = c.Add<NodePrimitiveLine>();

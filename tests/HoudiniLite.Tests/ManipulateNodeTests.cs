@@ -1,22 +1,12 @@
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static HoudiniLite.Tests.Graph;
 
 namespace HoudiniLite.Tests
 {
     public class ManipulateNodeTests
     {
-        static void Near(Vector3 e, Vector3 a) => Assert.True((e - a).magnitude < 1e-4f, $"{e} != {a}");
-
-        static Vector3 V(float x, float y, float z) => new Vector3(x, y, z);
-
-        static void Set(BaseNode n, string p, string v)
-        {
-            var a = v.Split(';');
-            for (int i = 0; i < a.Length; i++)
-                n.Set(a.Length > 1 ? p + "xyz"[i] : p, a[i]);
-        }
-
         [Fact]
         public void TransformScalesRotatesThenTranslatesPerVertexAndOnlyTheGroup()
         {
@@ -25,18 +15,18 @@ namespace HoudiniLite.Tests
             Assert.Null(c.View(t));
             var box = c.Add<NodePrimitiveBox>();
             Graph.Connect(box, t);
-            Set(t, "Translate", "1;2;3");
-            Set(t, "Rotation", "0;90;0");
-            Set(t, "Scale", "2;1;1");
+            t.Set("Translate", "1;2;3");
+            t.Set("Rotation", "0;90;0");
+            t.Set("Scale", "2;1;1");
             var v = Assert.IsType<MeshData>(c.View(t)).GetPositions();
             Assert.Equal(8, v.Length);
             Near(V(0.5f, 2.5f, 4), v[0]);
             Near(V(1.5f, 1.5f, 2), v[7]);
             Near(V(-0.5f, 0.5f, -0.5f), box.GetResult().GetPositions()[0]);
 
-            Set(t, "Translate", "0;P.x;0");
-            Set(t, "Rotation", "0;0;0");
-            Set(t, "Scale", "1;1;1");
+            t.Set("Translate", "0;P.x;0");
+            t.Set("Rotation", "0;0;0");
+            t.Set("Scale", "1;1;1");
             v = c.View(t).GetPositions();
             Near(V(-0.5f, 0, -0.5f), v[0]);
             Near(V(0.5f, 1, 0.5f), v[3]);
@@ -44,8 +34,8 @@ namespace HoudiniLite.Tests
             var range = c.Add<NodeGroupRange>();
             Graph.Connect(box, range);
             Graph.Connect(range, t);
-            Set(range, "Start", "4");
-            Set(t, "Translate", "0;-1;0");
+            range.Set("Start", "4");
+            t.Set("Translate", "0;-1;0");
             Host.Queue("Group Name", "Group 1");
             Host.RunGUI(t.RootDrawNodeInspector);
             v = c.View(t).GetPositions();
@@ -59,11 +49,11 @@ namespace HoudiniLite.Tests
             var r = c.Add<NodeRevolve>();
             Assert.Null(c.View(r));
             var ln = c.Add<NodePrimitiveLine>();
-            Set(ln, "Center", "1;0;0");
-            Set(ln, "Height", "2");
-            Set(ln, "Segments", "2");
+            ln.Set("Center", "1;0;0");
+            ln.Set("Height", "2");
+            ln.Set("Segments", "2");
             Graph.Connect(ln, r);
-            Set(r, "Divisions", "4");
+            r.Set("Divisions", "4");
             var m = Assert.IsType<MeshData>(c.View(r));
             var v = m.GetPositions();
             Assert.Equal(12, v.Length);
@@ -97,10 +87,10 @@ namespace HoudiniLite.Tests
             Assert.Null(c.View(ct));
             var box = c.Add<NodePrimitiveBox>();
             Graph.Connect(box, ct);
-            Set(ct, "Instances", "3");
-            Set(ct, "Translate", "0;1;0");
-            Set(ct, "Rotation", "0;90;0");
-            Set(ct, "Scale", "2;2;2");
+            ct.Set("Instances", "3");
+            ct.Set("Translate", "0;1;0");
+            ct.Set("Rotation", "0;90;0");
+            ct.Set("Scale", "2;2;2");
             var m = Assert.IsType<MeshData>(c.View(ct));
             var v = m.GetPositions();
             Assert.Equal(24, v.Length);

@@ -3,13 +3,12 @@ using HoudiniLite;
 using NodeEditorFramework;
 using UnityEngine;
 using Xunit;
+using static HoudiniLite.Tests.Graph;
 
 namespace HoudiniLite.Tests
 {
     public class PolygonNodeTests
     {
-        static Vector3 V(float x, float y, float z) => new Vector3(x, y, z);
-
         static Vector3[] At(GeometryData g, int[] idx) => idx.Select(i => g.GetVertices()[i].Position).ToArray();
 
         static Vector3[] At(MeshData m, int poly)
@@ -17,9 +16,6 @@ namespace HoudiniLite.Tests
             var s = m.GetPolygons()[poly].Indices;
             return At(m, Enumerable.Range(0, s.Count).Select(i => s[i]).ToArray());
         }
-
-        static void Is(Vector3[] actual, params Vector3[] expected) =>
-            Assert.True(expected.Length == actual.Length && expected.Zip(actual).All(p => p.First == p.Second), string.Join(" ", actual));
 
         static Vector3 Cross(MeshData m, int poly)
         {

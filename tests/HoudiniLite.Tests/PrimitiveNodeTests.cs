@@ -1,22 +1,12 @@
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static HoudiniLite.Tests.Graph;
 
 namespace HoudiniLite.Tests
 {
     public class PrimitiveNodeTests
     {
-        static void Near(Vector3 e, Vector3 a) => Assert.True((e - a).magnitude < 1e-4f, $"{e} != {a}");
-
-        static Vector3 V(float x, float y, float z) => new Vector3(x, y, z);
-
-        static void Set(BaseNode n, string p, string v)
-        {
-            var a = v.Split(';');
-            for (int i = 0; i < a.Length; i++)
-                n.Set(a.Length > 1 ? p + "xyz"[i] : p, a[i]);
-        }
-
         static void FacesOut(MeshData m, Vector3 c)
         {
             var v = m.GetPositions();
@@ -33,15 +23,15 @@ namespace HoudiniLite.Tests
         {
             var c = Graph.NewCanvas();
             var box = c.Add<NodePrimitiveBox>();
-            Set(box, "Size", "2;4;6");
-            Set(box, "Center", "1;2;3");
+            box.Set("Size", "2;4;6");
+            box.Set("Center", "1;2;3");
             var m = Assert.IsType<MeshData>(c.View(box));
             Assert.Equal(8, m.GetPositions().Distinct().Count());
             Assert.Equal(6, m.GetPolygons().Length);
             Assert.All(m.GetPositions(), p => Near(V(1, 2, 3), V(Mathf.Abs(p.x - 1), Mathf.Abs(p.y - 2), Mathf.Abs(p.z - 3))));
             FacesOut(m, V(1, 2, 3));
 
-            Set(box, "Segments", "2;3;4");
+            box.Set("Segments", "2;3;4");
             m = Assert.IsType<MeshData>(c.View(box));
             Assert.Equal(3 * 4 * 5 - 1 * 2 * 3, m.GetPositions().Distinct().Count());
             Assert.Equal(54, m.GetVertices().Length);
@@ -56,9 +46,9 @@ namespace HoudiniLite.Tests
         {
             var c = Graph.NewCanvas();
             var s = c.Add<NodePrimitiveSphere>();
-            Set(s, "Radius", "2");
-            Set(s, "Center", "0;1;0");
-            Set(s, "Divisions", "4;3");
+            s.Set("Radius", "2");
+            s.Set("Center", "0;1;0");
+            s.Set("Divisions", "4;3");
             var m = Assert.IsType<MeshData>(c.View(s));
             var v = m.GetPositions();
             Assert.Equal(4 * 4, v.Length);
@@ -76,9 +66,9 @@ namespace HoudiniLite.Tests
         {
             var c = Graph.NewCanvas();
             var p = c.Add<NodePrimitivePlane>();
-            Set(p, "Size", "2;4");
-            Set(p, "Segments", "2;1");
-            Set(p, "Center", "0;1;0");
+            p.Set("Size", "2;4");
+            p.Set("Segments", "2;1");
+            p.Set("Center", "0;1;0");
             var m = Assert.IsType<MeshData>(c.View(p));
             var v = m.GetPositions();
             Assert.Equal(6, v.Length);
@@ -95,9 +85,9 @@ namespace HoudiniLite.Tests
         {
             var c = Graph.NewCanvas();
             var ci = c.Add<NodePrimitiveCircle>();
-            Set(ci, "Segments", "4");
-            Set(ci, "Radius", "2;4");
-            Set(ci, "Center", "1;0;0");
+            ci.Set("Segments", "4");
+            ci.Set("Radius", "2;4");
+            ci.Set("Center", "1;0;0");
             var l = Assert.IsType<LineData>(c.View(ci));
             var line = Assert.Single(l.Lines);
             Assert.Equal(new[] { 0, 1, 2, 3, 0 }, line.Indices);
@@ -115,10 +105,10 @@ namespace HoudiniLite.Tests
         {
             var c = Graph.NewCanvas();
             var ln = c.Add<NodePrimitiveLine>();
-            Set(ln, "Direction", "3;0;4");
-            Set(ln, "Height", "10");
-            Set(ln, "Segments", "2");
-            Set(ln, "Center", "0;1;0");
+            ln.Set("Direction", "3;0;4");
+            ln.Set("Height", "10");
+            ln.Set("Segments", "2");
+            ln.Set("Center", "0;1;0");
             float[] Dist() => c.View(ln).GetVertices().Select(x => x.GetFloat("lineDist".GetHashCode())).ToArray();
 
             var l = Assert.IsType<LineData>(c.View(ln));
@@ -143,7 +133,7 @@ namespace HoudiniLite.Tests
         {
             var c = Graph.NewCanvas();
             var p = c.Add<NodePrimitivePoint>();
-            Set(p, "Center", "1;2;3");
+            p.Set("Center", "1;2;3");
             var d = Assert.IsType<PointData>(c.View(p));
             Near(V(1, 2, 3), Assert.Single(d.GetPositions()));
         }

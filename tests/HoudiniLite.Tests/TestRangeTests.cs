@@ -5,6 +5,7 @@ using System.Reflection;
 using HoudiniLite;
 using UnityEngine;
 using Xunit;
+using static HoudiniLite.Tests.Graph;
 using static HoudiniLite.Tests.SceneComponentTests;
 
 namespace HoudiniLite.Tests
@@ -16,8 +17,6 @@ namespace HoudiniLite.Tests
             for (int i = 0; i < count; i++)
                 Host.PlayFrame();
         }
-
-        private static void Near(Vector3 expected, Vector3 actual) => Assert.True((expected - actual).magnitude < 1e-4f, expected + " != " + actual);
 
         private static string LastLabel() => (string)typeof(GUI).GetField("s_LastLabel", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
 

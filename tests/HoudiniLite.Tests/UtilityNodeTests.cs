@@ -3,22 +3,12 @@ using System.Linq;
 using NodeEditorFramework;
 using UnityEngine;
 using Xunit;
+using static HoudiniLite.Tests.Graph;
 
 namespace HoudiniLite.Tests
 {
     public class UtilityNodeTests
     {
-        static void Near(Vector3 e, Vector3 a) => Assert.True((e - a).magnitude < 1e-4f, $"{e} != {a}");
-
-        static Vector3 V(float x, float y, float z) => new Vector3(x, y, z);
-
-        static void Set(BaseNode n, string p, string v)
-        {
-            var a = v.Split(';');
-            for (int i = 0; i < a.Length; i++)
-                n.Set(a.Length > 1 ? p + "xyz"[i] : p, a[i]);
-        }
-
         static void Gui(BaseNode n, params (string, object)[] input)
         {
             foreach (var (label, value) in input)
@@ -53,10 +43,10 @@ namespace HoudiniLite.Tests
             var mi = c.Add<NodeMirror>();
             Assert.Null(c.View(mi));
             var box = c.Add<NodePrimitiveBox>();
-            Set(box, "Center", "2;0;0");
+            box.Set("Center", "2;0;0");
             Graph.Connect(box, mi);
-            Set(mi, "Center", "0.5;0;0");
-            Set(mi, "Direction", "3;0;0");
+            mi.Set("Center", "0.5;0;0");
+            mi.Set("Direction", "3;0;0");
             var m = Assert.IsType<MeshData>(c.View(mi));
             Assert.Equal(16, m.GetVertices().Length);
             Assert.Equal(12, m.GetPolygons().Length);
@@ -78,15 +68,15 @@ namespace HoudiniLite.Tests
             var c = Graph.NewCanvas();
             var ctp = c.Add<NodeCopyToPoints>();
             var obj = c.Add<NodePrimitivePoint>();
-            Set(obj, "Center", "1;0;0");
+            obj.Set("Center", "1;0;0");
             Graph.Connect(obj, ctp);
             Assert.Null(c.View(ctp));
 
             var plane = c.Add<NodePrimitivePlane>();
-            Set(plane, "Size", "2;2");
+            plane.Set("Size", "2;2");
             var group = c.Add<NodeGroupCompare>();
             Graph.Connect(plane, group);
-            Set(group, "Compare", "P.x > 0");
+            group.Set("Compare", "P.x > 0");
             var rot = Attribute(c, group, "rot", "Vector 3", ("y", "Idx * 90"));
             var scale = Attribute(c, rot, "scale", "Vector 3", ("x", "Idx + 1"), ("y", "1"), ("z", "1"));
             var points = c.Add<NodeExtractAllPoints>();
@@ -118,7 +108,7 @@ namespace HoudiniLite.Tests
             Assert.Null(c.View(mg));
             var a = c.Add<NodePrimitiveBox>();
             var b = c.Add<NodePrimitiveBox>();
-            Set(b, "Center", "10;0;0");
+            b.Set("Center", "10;0;0");
             var ln = c.Add<NodePrimitiveLine>();
             Graph.Connect(a, mg);
             Graph.Connect(b, mg);
@@ -176,12 +166,12 @@ namespace HoudiniLite.Tests
             var s = c.Add<NodeSort>();
             Assert.Null(c.View(s));
             var ln = c.Add<NodePrimitiveLine>();
-            Set(ln, "Direction", "1;0;0");
-            Set(ln, "Height", "3");
-            Set(ln, "Segments", "3");
+            ln.Set("Direction", "1;0;0");
+            ln.Set("Height", "3");
+            ln.Set("Segments", "3");
             var t = c.Add<NodeTransform>();
             Graph.Connect(ln, t);
-            Set(t, "Translate", "Idx % 2 * 2.5;Abs(P.x - 1.2);-P.x");
+            t.Set("Translate", "Idx % 2 * 2.5;Abs(P.x - 1.2);-P.x");
             var f = Attribute(c, t, "f", "Float", ("Value", "Sin(Idx)"));
             var i = Attribute(c, f, "i", "Int", ("Value", "Idx * 3 % 4"));
             Graph.Connect(i, s);
