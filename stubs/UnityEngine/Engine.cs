@@ -28,7 +28,6 @@ namespace UnityEngine
     {
         public static float deltaTime { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
-        public static float time { get; internal set; }
         public static float timeSinceLevelLoad { get; internal set; }
     }
 
@@ -137,7 +136,7 @@ namespace UnityEngine
             Array.Clear(Input.s_MouseLastFrame, 0, 3);
             Input.mousePosition = Vector3.zero;
             Input.mouseScrollDelta = Vector2.zero;
-            Time.time = Time.timeSinceLevelLoad = Time.deltaTime = Time.unscaledDeltaTime = 0;
+            Time.timeSinceLevelLoad = Time.deltaTime = Time.unscaledDeltaTime = 0;
             Event.current = new Event();
             Application.isPlaying = false;
         }
@@ -167,7 +166,6 @@ namespace UnityEngine
         public static void PlayFrame()
         {
             Time.deltaTime = Time.unscaledDeltaTime = frameTime;
-            Time.time += frameTime;
             Time.timeSinceLevelLoad += frameTime;
 
             var behaviours = Object.FindObjectsOfType<MonoBehaviour>().Where(Runs).ToArray();

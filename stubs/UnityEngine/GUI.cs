@@ -14,22 +14,13 @@ namespace UnityEngine
     {
         MouseDown = 0,
         MouseUp = 1,
-        MouseDrag = 3,
-        KeyDown = 4,
         KeyUp = 5,
         Repaint = 7,
-        Layout = 8,
-        Used = 12,
     }
 
     public enum TextAnchor
     {
         UpperLeft,
-        UpperCenter,
-        UpperRight,
-        MiddleLeft,
-        MiddleCenter,
-        MiddleRight,
     }
 
     /// <summary>The GUI event being handled; a repaint unless the run set another.</summary>
@@ -44,7 +35,7 @@ namespace UnityEngine
         public Vector2 delta;
         public KeyCode keyCode;
 
-        public bool isMouse => type == EventType.MouseDown || type == EventType.MouseUp || type == EventType.MouseDrag;
+        public bool isMouse => type == EventType.MouseDown || type == EventType.MouseUp;
     }
 
     public class GUIContent
@@ -85,7 +76,6 @@ namespace UnityEngine
         public GUIStyle box = new GUIStyle();
         public GUIStyle button = new GUIStyle();
         public GUIStyle textField = new GUIStyle();
-        public GUIStyle label = new GUIStyle();
     }
 
     public static class GUIUtility

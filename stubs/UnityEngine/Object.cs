@@ -238,7 +238,6 @@ namespace UnityEngine
         public Vector3 localPosition { get { return m_LocalPosition; } set { m_LocalPosition = value; } }
         public Quaternion localRotation { get { return m_LocalRotation; } set { m_LocalRotation = value; } }
         public Vector3 localScale { get { return m_LocalScale; } set { m_LocalScale = value; } }
-        public Transform parent => m_Parent;
         public int childCount => m_Children.Count;
         public Transform GetChild(int index) => m_Children[index];
 
@@ -276,7 +275,6 @@ namespace UnityEngine
 
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 right => rotation * Vector3.right;
-        public Vector3 up => rotation * Vector3.up;
     }
 
     /// <summary>Unity's "magic" method calls: by name, from the concrete type up its base types.</summary>
