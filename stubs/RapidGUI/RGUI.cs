@@ -58,11 +58,7 @@ namespace RapidGUI
         public static object PrefixLabelDraggable(GUIContent label, object obj, Type type, params GUILayoutOption[] options)
         {
             GUILayout.Label(label);
-            if (Host.TryTake(label.text, v => GUI.TryConvert(v, type, out _), out object taken))
-            {
-                GUI.TryConvert(taken, type, out object converted);
-                return converted;
-            }
+            GUI.TryTakeValue(label.text, type, ref obj);
             return obj;
         }
 

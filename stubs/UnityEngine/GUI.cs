@@ -127,10 +127,19 @@ namespace UnityEngine
         /// <summary>Takes a queued value for a label if it converts to T.</summary>
         internal static bool TryTakeValue<T>(string label, ref T value)
         {
-            if (!Host.TryTake(label, v => TryConvert(v, typeof(T), out _), out object taken))
+            object taken = value;
+            if (!TryTakeValue(label, typeof(T), ref taken))
                 return false;
-            TryConvert(taken, typeof(T), out object converted);
-            value = (T)converted;
+            value = (T)taken;
+            return true;
+        }
+
+        /// <summary>Takes a queued value for a label if it converts to the type.</summary>
+        internal static bool TryTakeValue(string label, Type type, ref object value)
+        {
+            if (!Host.TryTake(label, v => TryConvert(v, type, out _), out object taken))
+                return false;
+            TryConvert(taken, type, out value);
             return true;
         }
 

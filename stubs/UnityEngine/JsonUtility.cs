@@ -6,7 +6,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using System.Text.Json;
 
@@ -39,12 +38,10 @@ namespace UnityEngine
                 ReadObject(doc.RootElement, objectToOverwrite);
         }
 
-        private static IEnumerable<FieldInfo> Fields(Type type) => Serialization.SerializedFields(type);
-
         private static void WriteObject(Utf8JsonWriter writer, object obj)
         {
             writer.WriteStartObject();
-            foreach (var f in Fields(obj.GetType()))
+            foreach (var f in Serialization.SerializedFields(obj.GetType()))
             {
                 writer.WritePropertyName(f.Name);
                 WriteValue(writer, f.GetValue(obj), f.FieldType);
@@ -87,7 +84,7 @@ namespace UnityEngine
 
         private static object ReadObject(JsonElement element, object target)
         {
-            foreach (var f in Fields(target.GetType()))
+            foreach (var f in Serialization.SerializedFields(target.GetType()))
             {
                 if (element.TryGetProperty(f.Name, out var property))
                     f.SetValue(target, ReadValue(property, f.FieldType, f.GetValue(target)));

@@ -76,23 +76,8 @@ namespace UnityEngine
             m_Destroyed = true;
         }
 
-        public static T Instantiate<T>(T original) where T : Object
-        {
-            if (original is GameObject go)
-                return go.Clone() as T;
-            if (original is Component component)
-            {
-                var copy = component.gameObject.Clone();
-                int index = component.gameObject.m_Components.IndexOf(component);
-                return copy.m_Components[index] as T;
-            }
-            var clone = (T)Activator.CreateInstance(original.GetType(), true);
-            Serialization.CopyFields(original, clone, null);
-            clone.name = original.name + "(Clone)";
-            Lifecycle.Call(clone, "Awake");
-            Lifecycle.Call(clone, "OnEnable");
-            return clone;
-        }
+        /// <summary>Copies a GameObject with its components into the scene.</summary>
+        public static GameObject Instantiate(GameObject original) => original.Clone();
 
         /// <summary>The live components of type T on the scene's GameObjects.</summary>
         public static T[] FindObjectsOfType<T>() where T : Object
@@ -109,8 +94,7 @@ namespace UnityEngine
         public static ScriptableObject CreateInstance(Type type)
         {
             var instance = (ScriptableObject)Activator.CreateInstance(type, true);
-            Lifecycle.Call(instance, "Awake");
-            Lifecycle.Call(instance, "OnEnable");
+            Lifecycle.AwakeAndEnable(instance);
             return instance;
         }
     }
@@ -165,8 +149,7 @@ namespace UnityEngine
             Attach(component);
             if (m_InScene)
             {
-                Lifecycle.Call(component, "Awake");
-                Lifecycle.Call(component, "OnEnable");
+                Lifecycle.AwakeAndEnable(component);
                 if (!Application.isPlaying)
                     Lifecycle.Call(component, "Reset");
             }
@@ -207,10 +190,7 @@ namespace UnityEngine
                 if (map.TryGetValue(c, out var cc))
                     Serialization.CopyFields(c, cc, map);
             foreach (var cc in added)
-            {
-                Lifecycle.Call(cc, "Awake");
-                Lifecycle.Call(cc, "OnEnable");
-            }
+                Lifecycle.AwakeAndEnable(cc);
             return copy;
         }
 
@@ -280,6 +260,12 @@ namespace UnityEngine
     /// <summary>Unity's "magic" method calls: by name, from the concrete type up its base types.</summary>
     internal static class Lifecycle
     {
+        public static void AwakeAndEnable(object target)
+        {
+            Call(target, "Awake");
+            Call(target, "OnEnable");
+        }
+
         public static bool Call(object target, string method)
         {
             for (var type = target.GetType(); type != null && type != typeof(Object); type = type.BaseType)
@@ -345,7 +331,7 @@ namespace UnityEngine
         private static object CopyValue(object value, Dictionary<object, object> map)
         {
             if (value == null) return null;
-            if (map != null && value is Object && map.TryGetValue(value, out var mapped)) return mapped;
+            if (value is Object && map.TryGetValue(value, out var mapped)) return mapped;
             if (value is Array array)
             {
                 var copy = (Array)array.Clone();
