@@ -12,15 +12,6 @@ namespace HoudiniLite.Tests
     {
         static readonly int s_Hash = "attribute".GetHashCode();
 
-        /// <summary>Queues label/value pairs (null: a press), draws the node's inspector once, views the node.</summary>
-        static GeometryData Inspect(Procedural3DCanvas canvas, BaseNode node, params object[] input)
-        {
-            for (int i = 0; i < input.Length; i += 2)
-                Host.Queue((string)input[i], input[i + 1]);
-            Host.RunGUI(node.RootDrawNodeInspector);
-            return canvas.View(node);
-        }
-
         static T[] Att<T>(GeometryData g, Func<Vertex, int, T> get) => g.GetVertices().Select(v => get(v, s_Hash)).ToArray();
 
         static (Procedural3DCanvas, T) OnLine<T>(int segments) where T : BaseNode
@@ -41,15 +32,15 @@ namespace HoudiniLite.Tests
         {
             var (canvas, node) = OnLine<NodeAttributeCreate>(2);
 
-            var g = Inspect(canvas, node, "Value", "P.y * 2");
+            var g = canvas.View(node, ("Value", "P.y * 2"));
             Assert.Equal(new[] { 0f, 2, 4 }, Att(g, (v, h) => v.GetFloat(h)));
 
-            Inspect(canvas, node, "Int", null);
-            g = Inspect(canvas, node, "Value", "Idx + 1");
+            canvas.View(node, ("Int", null));
+            g = canvas.View(node, ("Value", "Idx + 1"));
             Assert.Equal(new[] { 1, 2, 3 }, Att(g, (v, h) => v.GetInt(h)));
 
-            Inspect(canvas, node, "Vector 3", null);
-            g = Inspect(canvas, node, "x", "Idx", "z", "P.y + 1");
+            canvas.View(node, ("Vector 3", null));
+            g = canvas.View(node, ("x", "Idx"), ("z", "P.y + 1"));
             Assert.Equal(new[] { new Vector3(0, 0, 1), new Vector3(1, 0, 2), new Vector3(2, 0, 3) }, Att(g, (v, h) => v.GetVector(h)));
 
             var log = new StringWriter();
@@ -57,7 +48,7 @@ namespace HoudiniLite.Tests
             Console.SetError(log);
             try
             {
-                g = Inspect(canvas, node, "Bool", null);
+                g = canvas.View(node, ("Bool", null));
             }
             finally
             {
@@ -72,19 +63,19 @@ namespace HoudiniLite.Tests
         {
             var (canvas, node) = OnLine<NodeAttributeRandom>(9);
 
-            var f = Att(Inspect(canvas, node, "Min", 2f, "Max", 4f), (v, h) => v.GetFloat(h));
+            var f = Att(canvas.View(node, ("Min", 2f), ("Max", 4f)), (v, h) => v.GetFloat(h));
             Assert.All(f, x => Assert.InRange(x, 2f, 4f));
             Assert.True(f.Distinct().Count() > 5);
             Assert.Equal(f, Att(canvas.View(node), (v, h) => v.GetFloat(h)));
             node.Set("Seed", "1");
             Assert.NotEqual(f, Att(canvas.View(node), (v, h) => v.GetFloat(h)));
 
-            Inspect(canvas, node, "int", null);
-            var n = Att(Inspect(canvas, node, "Min", 5, "Max", 7), (v, h) => v.GetInt(h));
+            canvas.View(node, ("int", null));
+            var n = Att(canvas.View(node, ("Min", 5), ("Max", 7)), (v, h) => v.GetInt(h));
             Assert.Equal(new[] { 5, 6 }, n.Distinct().OrderBy(x => x));
 
-            Inspect(canvas, node, "vector 3", null);
-            var g = Inspect(canvas, node, "x", "(0)", "y", "(0)", "z", "(0)", "x", "(1)", "y", "(2)", "z", "(3)");
+            canvas.View(node, ("vector 3", null));
+            var g = canvas.View(node, ("x", "(0)"), ("y", "(0)"), ("z", "(0)"), ("x", "(1)"), ("y", "(2)"), ("z", "(3)"));
             Assert.All(Att(g, (v, h) => v.GetVector(h)), p =>
             {
                 Assert.InRange(p.x, 0, 1);

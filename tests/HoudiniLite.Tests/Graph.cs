@@ -49,9 +49,23 @@ namespace HoudiniLite.Tests
         public static void Is(Vector3[] actual, params Vector3[] expected) =>
             Assert.True(expected.Length == actual.Length && expected.Zip(actual).All(p => p.First == p.Second), string.Join(" ", actual));
 
-        /// <summary>Makes the node the view node and computes the whole canvas.</summary>
-        public static GeometryData View(this Procedural3DCanvas canvas, BaseNode node)
+        /// <summary>The user's input in the node's inspector (a label and a value, null for a press), drawn once.</summary>
+        public static void Inspect(this BaseNode node, params (string, object)[] input)
         {
+            foreach (var (label, value) in input)
+                Host.Queue(label, value);
+            Host.RunGUI(node.RootDrawNodeInspector);
+        }
+
+        /// <summary>The canvas's inspector panel for the selected node, drawn once.</summary>
+        public static void Inspect(this Procedural3DCanvas canvas) =>
+            Host.RunGUI(() => canvas.DrawNodeInspector(new Rect(0, 0, 300, 600)));
+
+        /// <summary>Makes the node the view node, after the user's input in its inspector if any, and computes the whole canvas.</summary>
+        public static GeometryData View(this Procedural3DCanvas canvas, BaseNode node, params (string, object)[] input)
+        {
+            if (input.Length > 0)
+                node.Inspect(input);
             NodeEditorCallbacks.OnSetViewNode(node);
             canvas.TraverseAll();
             return canvas.GetResult();

@@ -9,13 +9,6 @@ namespace HoudiniLite.Tests
 {
     public class ImportConvertNodeTests
     {
-        static GeometryData Inspect(Procedural3DCanvas canvas, BaseNode node, string label, object value = null)
-        {
-            Host.Queue(label, value);
-            Host.RunGUI(node.RootDrawNodeInspector);
-            return canvas.View(node);
-        }
-
         [Fact]
         public void MeshImportMakesTrianglesOfTheInspectorsMeshFusedReliablyOrFast()
         {
@@ -29,20 +22,20 @@ namespace HoudiniLite.Tests
                 vertices = new[] { new Vector3(0, 0, 0), new Vector3(0, 0, 1), new Vector3(1, 0, 0.00004f), new Vector3(1, 0, 0.00006f), new Vector3(0, 0, 1), new Vector3(1, 0, 1) },
                 triangles = new[] { 0, 1, 2, 3, 4, 5 },
             };
-            var data = Assert.IsType<MeshData>(Inspect(canvas, node, "Mesh", mesh));
+            var data = Assert.IsType<MeshData>(canvas.View(node, ("Mesh", mesh)));
             Assert.Equal(6, data.GetVertices().Length);
             Assert.Equal(2, data.GetPolygons().Length);
             Assert.All(data.GetPolygons(), p => Assert.Equal(PolygonType.Triangle, p.PolyType));
             Assert.Equal(new[] { 0, 1, 2, 3, 4, 5 }, data.Indices);
 
             // Reliable: within 0.0001 merges, so 0.00004 and 0.00006 become one point at 0.00005.
-            data = (MeshData)Inspect(canvas, node, "Fuse nearby points");
+            data = (MeshData)canvas.View(node, ("Fuse nearby points", null));
             Assert.Equal(4, data.GetVertices().Length);
             Assert.Equal(0.00005f, data.GetVertices()[2].Position.z, 7);
             Assert.Equal(new[] { 0, 1, 2, 2, 1, 3 }, data.Indices);
 
             // Fast: 0.00004 and 0.00006 round into different 0.0001 cells.
-            data = (MeshData)Inspect(canvas, node, "Fast fuse");
+            data = (MeshData)canvas.View(node, ("Fast fuse", null));
             Assert.Equal(5, data.GetVertices().Length);
             Assert.Equal(new[] { 0, 1, 2, 3, 1, 4 }, data.Indices);
         }
@@ -74,7 +67,7 @@ namespace HoudiniLite.Tests
             Assert.Equal(new[] { new Vector3(2, 0, 1), new Vector3(3, 0, 1) }, line.GetPositions());
             Assert.Equal(new[] { 0, 1 }, Assert.Single(line.Lines).Indices);
 
-            line = (LineData)Inspect(canvas, node, "Close Line");
+            line = (LineData)canvas.View(node, ("Close Line", null));
             Assert.Equal(new[] { 0, 1, 0 }, Assert.Single(line.Lines).Indices);
         }
 

@@ -8,8 +8,6 @@ namespace HoudiniLite.Tests
 {
     public class NodeGuiTests
     {
-        static void Inspect(Procedural3DCanvas c) => Host.RunGUI(() => c.DrawNodeInspector(new Rect(0, 0, 300, 600)));
-
         static void Press(BaseNode n, string label)
         {
             Host.Queue(label);
@@ -61,7 +59,7 @@ namespace HoudiniLite.Tests
             box1.Set("Sizex", "ValF(\"../Crate/Sizex\") + 1");
             box.Set("Sizex", "2");
             NodeEditor.curEditorState.selectedNode = box;
-            Inspect(c);
+            c.Inspect();
             Rename(c, "Box", "Crate");
             Assert.Equal("Crate", box.Title);
             Assert.Same(box, c.GetNode("Crate"));
@@ -78,11 +76,11 @@ namespace HoudiniLite.Tests
         static void Rename(Procedural3DCanvas c, string from, string to)
         {
             Event.current = new Event { type = EventType.MouseDown, clickCount = 2, mousePosition = new Vector2(5, 5) };
-            Inspect(c);
+            c.Inspect();
             Host.Queue(from, to);
-            Inspect(c);
+            c.Inspect();
             Event.current = new Event { type = EventType.KeyUp, keyCode = KeyCode.Return };
-            Inspect(c);
+            c.Inspect();
         }
 
         [Fact]
@@ -95,9 +93,9 @@ namespace HoudiniLite.Tests
             c.View(nul);
             NodeEditor.curEditorState.selectedNode = box;
             Host.Queue("x", "3");
-            Inspect(c);
+            c.Inspect();
             Assert.Equal(1, Host.QueuedCount);
-            Inspect(c);
+            c.Inspect();
             Assert.Equal(0, Host.QueuedCount);
             Assert.Equal("3", box.Param<FloatParameter>("Sizex").Expression);
             Assert.Equal(1.5f, c.GetResult().GetPositions().Max(p => p.x));

@@ -30,7 +30,8 @@ namespace HoudiniLite.Tests
         {
             NodeEditor.curEditorState.selectedNode = n;
             Host.Queue(label, value);
-            for (int k = 0; k < 2; k++) Host.RunGUI(() => c.DrawNodeInspector(new Rect(0, 0, 300, 600)));
+            c.Inspect();
+            c.Inspect();
             Assert.Equal(0, Host.QueuedCount);
         }
 

@@ -9,19 +9,12 @@ namespace HoudiniLite.Tests
 {
     public class UtilityNodeTests
     {
-        static void Gui(BaseNode n, params (string, object)[] input)
-        {
-            foreach (var (label, value) in input)
-                Host.Queue(label, value);
-            Host.RunGUI(n.RootDrawNodeInspector);
-        }
-
         static NodeAttributeCreate Attribute(Procedural3DCanvas c, Node from, string name, string type, params (string, object)[] value)
         {
             var a = c.Add<NodeAttributeCreate>();
             Graph.Connect(from, a);
-            Gui(a, ("Attribute Name", name), (type, null));
-            Gui(a, value);
+            a.Inspect(("Attribute Name", name), (type, null));
+            a.Inspect(value);
             return a;
         }
 
@@ -55,7 +48,7 @@ namespace HoudiniLite.Tests
             FacesOut(m, V(2, 0, 0), 0, 6);
             FacesOut(m, V(-1, 0, 0), 6, 12);
 
-            Gui(mi, ("Keep Original", false));
+            mi.Inspect(("Keep Original", false));
             m = Assert.IsType<MeshData>(c.View(mi));
             Assert.Equal(8, m.GetVertices().Length);
             Assert.All(m.GetPositions(), p => Assert.Equal(1f, Mathf.Abs(p.x + 1) * 2, 4));
@@ -86,14 +79,14 @@ namespace HoudiniLite.Tests
             Assert.IsType<PointData>(r);
             Assert.Equal(new[] { V(0, 0, -1), V(0, 0, 1), V(2, 0, -1), V(2, 0, 1) }, r.GetPositions());
 
-            Gui(ctp, ("Rotation Attribute", "rot"), ("Scale Attribute", "scale"));
+            ctp.Inspect(("Rotation Attribute", "rot"), ("Scale Attribute", "scale"));
             var v = c.View(ctp).GetPositions();
             Near(V(0, 0, -1), v[0]);
             Near(V(-1, 0, -1), v[1]);
             Near(V(-2, 0, -1), v[2]);
             Near(V(1, 0, 5), v[3]);
 
-            Gui(ctp, ("Group", "Group 1"));
+            ctp.Inspect(("Group", "Group 1"));
             v = c.View(ctp).GetPositions();
             Assert.Equal(2, v.Length);
             Near(V(-2, 0, -1), v[0]);
@@ -120,7 +113,7 @@ namespace HoudiniLite.Tests
             Assert.Equal(9.5f, m.GetPositions()[8].x);
             Assert.All(m.GetPolygons()[6..], p => Assert.True(p.Indices[0] >= 8));
 
-            Gui(mg, ("^", null));
+            mg.Inspect(("^", null));
             m = Assert.IsType<MeshData>(c.View(mg));
             Assert.Equal(16, m.GetVertices().Length);
             Assert.Equal(9.5f, m.GetPositions()[0].x);
@@ -154,7 +147,7 @@ namespace HoudiniLite.Tests
             Assert.False(Assert.Single(l.Lines).Closed);
             Assert.Equal(new[] { 0, 1, 2, 3 }, l.Lines[0].Indices);
 
-            Gui(cn, ("Close", null));
+            cn.Inspect(("Close", null));
             l = Assert.IsType<LineData>(c.View(cn));
             Assert.Equal(new[] { 0, 1, 2, 3, 0 }, Assert.Single(l.Lines).Indices);
         }
@@ -188,7 +181,7 @@ namespace HoudiniLite.Tests
                 (new (string, object)[] { ("Reverse", null) }, new[] { 1, 2, 3, 0 }),
             })
             {
-                Gui(s, gui);
+                s.Inspect(gui);
                 Assert.Equal(order, Order());
             }
         }

@@ -8,8 +8,6 @@ namespace HoudiniLite.Tests
 {
     public class VariableWindowTests
     {
-        static void Inspect(Procedural3DCanvas c) => Host.RunGUI(() => c.DrawNodeInspector(new Rect(0, 0, 300, 600)));
-
         [Fact]
         public void VarWindowAddsAFloatVariableOthersReadRefusesADuplicateAndRemovesIt()
         {
@@ -19,9 +17,9 @@ namespace HoudiniLite.Tests
             box.Set("Sizex", "ValF(\"../Null/Time\") + 1");
             c.View(box);
             NodeEditor.curEditorState.selectedNode = nul;
-            Inspect(c);
+            c.Inspect();
             Host.Queue("Var");
-            Inspect(c);
+            c.Inspect();
             var window = Object.FindObjectsOfType<VariableWindow>().Single();
 
             Host.Queue("Name", "Time");
@@ -30,7 +28,7 @@ namespace HoudiniLite.Tests
             var time = nul.Param<FloatParameter>("Time");
             Assert.NotNull(time);
             Host.Queue("Time", "2");
-            Inspect(c);
+            c.Inspect();
             Assert.Equal(1.5f, box.GetResult().GetPositions().Max(p => p.x));
 
             Host.Queue("Name", "Time");
