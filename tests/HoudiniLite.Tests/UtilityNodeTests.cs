@@ -118,6 +118,17 @@ namespace HoudiniLite.Tests
             Assert.Equal(16, m.GetVertices().Length);
             Assert.Equal(9.5f, m.GetPositions()[0].x);
             Assert.Equal(-0.5f, m.GetPositions()[8].x);
+
+            var pts = c.Add<NodeMerge>();
+            var pt = c.Add<NodePrimitivePoint>();
+            Graph.Connect(pt, pts);
+            Graph.Connect(a, pts);
+            Graph.Connect(ln, pts);
+            Assert.Single(Assert.IsType<PointData>(c.View(pts)).GetVertices());
+            var lines = c.Add<NodeMerge>();
+            Graph.Connect(ln, lines);
+            Graph.Connect(pt, lines);
+            Assert.Equal(Out(ln).GetVertices().Length, Assert.IsType<LineData>(c.View(lines)).GetVertices().Length);
         }
 
         [Fact]

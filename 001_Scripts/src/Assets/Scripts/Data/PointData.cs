@@ -283,6 +283,8 @@ namespace HoudiniLite {
             var clone = Clone();
             verts.AddRange(clone.GetVertices());
             foreach (var d in data) {
+                if (!(d is PointData))
+                    continue;
                 clone = d.Clone();
                 verts.AddRange(clone.GetVertices());
             }
