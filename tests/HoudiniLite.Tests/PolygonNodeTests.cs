@@ -195,6 +195,7 @@ namespace HoudiniLite.Tests
             var m = (MeshData)c.View(tri);
             Assert.Equal(8, m.GetPolygons().Length);
             Assert.Equal(.375f, Area(m), 5);
+            Assert.Equal(8, m.GetVertices().Length);
             Assert.All(m.GetPositions(), p => Assert.InRange(Mathf.Abs(p.x) + Mathf.Abs(p.z), .25f - 1e-5f, .5f + 1e-5f));
             Assert.All(m.GetPositions(), p => Assert.Equal(0, p.y, 5));
             Assert.True(Cross(m, 0).normalized == Vector3.up);
@@ -207,6 +208,7 @@ namespace HoudiniLite.Tests
             m = (MeshData)c.View(tri);
             Assert.Equal(2, m.GetPolygons().Length);
             Assert.Equal(.5f, Area(m), 5);
+            Assert.Equal(4, m.GetVertices().Length);
         }
 
         [Fact]

@@ -950,6 +950,7 @@ namespace HoudiniLite
                     }
                     else
                     {
+                        connectionDictionary[t.p1] = verts.Count;
                         points.Add(verts.Count);
                         var localP1 = (Vector3) t.p1.ToVector2();
                         verts.Add(new Vertex(restoreTransform.MultiplyPoint(localP1)));
@@ -961,6 +962,7 @@ namespace HoudiniLite
                     }
                     else
                     {
+                        connectionDictionary[t.p2] = verts.Count;
                         points.Add(verts.Count);
                         var localP2 = (Vector3) t.p2.ToVector2();
                         verts.Add(new Vertex(restoreTransform.MultiplyPoint(localP2)));
@@ -972,6 +974,7 @@ namespace HoudiniLite
                     }
                     else
                     {
+                        connectionDictionary[t.p3] = verts.Count;
                         points.Add(verts.Count);
                         var localP3 = (Vector3) t.p3.ToVector2();
                         verts.Add(new Vertex(restoreTransform.MultiplyPoint(localP3)));
