@@ -84,6 +84,14 @@ namespace HoudiniLite.Tests
             m = (MeshData)c.View(ex);
             Assert.Equal(9, m.GetPolygons().Length);
             Is(At(m, 0), V(-.5f, 2, -.5f), V(-.5f, 2, .5f), V(.5f, 2, .5f), V(.5f, 2, -.5f));
+
+            // Without normals the faces move along the direction, extruded individually or not
+            Ui(c, ex, "Use Normal");
+            ex.Set("Direction", "1;0;0");
+            var moved = new[] { V(1.5f, 0, -.5f), V(1.5f, 0, .5f), V(2.5f, 0, .5f), V(2.5f, 0, -.5f) };
+            Is(At((MeshData)c.View(ex), 0), moved);
+            Ui(c, ex, "Extrude individual");
+            Is(At((MeshData)c.View(ex), 0), moved);
         }
 
         [Fact]
@@ -194,20 +202,20 @@ namespace HoudiniLite.Tests
 
             var m = (MeshData)c.View(tri);
             Assert.Equal(8, m.GetPolygons().Length);
-            Assert.Equal(.375f, Area(m), 5);
+            Assert.Equal(1.5f, Area(m), 5);
             Assert.Equal(8, m.GetVertices().Length);
-            Assert.All(m.GetPositions(), p => Assert.InRange(Mathf.Abs(p.x) + Mathf.Abs(p.z), .25f - 1e-5f, .5f + 1e-5f));
+            Assert.All(m.GetPositions(), p => Assert.InRange(Mathf.Abs(p.x) + Mathf.Abs(p.z), .5f - 1e-5f, 1 + 1e-5f));
             Assert.All(m.GetPositions(), p => Assert.Equal(0, p.y, 5));
             Assert.True(Cross(m, 0).normalized == Vector3.up);
             tri.Set("Reverse", "true");
-            Assert.Equal(.375f, Area((MeshData)c.View(tri)), 5);
+            Assert.Equal(1.5f, Area((MeshData)c.View(tri)), 5);
             tri.Set("Flip", "true");
             Assert.True(Cross((MeshData)c.View(tri), 0).normalized == Vector3.down);
 
             hole.outputPorts[0].ClearConnections();
             m = (MeshData)c.View(tri);
             Assert.Equal(2, m.GetPolygons().Length);
-            Assert.Equal(.5f, Area(m), 5);
+            Assert.Equal(2f, Area(m), 5);
             Assert.Equal(4, m.GetVertices().Length);
         }
 
@@ -259,6 +267,15 @@ namespace HoudiniLite.Tests
             Is(At(m, 0), V(-.5f, 0, -.5f), V(-.5f, 0, .5f), V(.5f, 0, .5f), V(.5f, 0, -.5f));
             Is(At(m, 1), V(.5f, 0, -.5f), V(.5f, 0, .5f), V(-.5f, 0, .5f), V(-.5f, 0, -.5f));
             Assert.Equal(new[] { 6, 7, 5, 4 }, Enumerable.Range(0, 4).Select(i => m.GetPolygons()[1].Indices[i]));
+
+            // A quad strip (an even count) turns each of its triangles over too
+            var p = new[] { V(0, 0, 0), V(0, 0, 1), V(1, 0, 0), V(1, 0, 1) };
+            var strip = new MeshData(p.Select(v => new Vertex(v)).ToArray(), new[] { new Polygon(PolygonType.QuadStrip, 0, 4) }, new[] { 0, 1, 2, 3 });
+            strip.FlipTriangles();
+            var t = strip.GetPolygons()[0].GetTriangles();
+            Assert.Equal(6, t.Length);
+            for (int i = 0; i < t.Length; i += 3)
+                Assert.True(Vector3.Cross(p[t[i + 1]] - p[t[i]], p[t[i + 2]] - p[t[i]]).y < 0);
         }
 
         [Fact]
@@ -287,6 +304,16 @@ namespace HoudiniLite.Tests
             Is(c.View(scatter).GetPositions(), a);
             Ui(c, scatter, "Seed", 7);
             Assert.False(a.SequenceEqual(c.View(scatter).GetPositions()));
+
+            // Nothing left to scatter on gives no points
+            var rp = c.Add<NodeRemovePoint>();
+            rp.Set("Predicate", "true");
+            Graph.Connect(rp, scatter);
+            foreach (var from in new BaseNode[] { pt, c.Add<NodePrimitiveLine>(), c.Add<NodePrimitivePlane>() })
+            {
+                Graph.Connect(from, rp);
+                Assert.Empty(c.View(scatter).GetPositions());
+            }
         }
 
         [Fact]

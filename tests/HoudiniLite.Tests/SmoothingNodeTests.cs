@@ -38,6 +38,14 @@ namespace HoudiniLite.Tests
             Assert.Equal(new[] { 1, 2, 4, 8, 16, 32 }, Groups(c.View(smooth)).OrderBy(g => g));
             smooth.Set("Angle", "100");
             Assert.Equal(Enumerable.Repeat(1, 6), Groups(c.View(smooth)));
+
+            // Two apart triangles of a large mesh, whose edges (1, 2) and (0, 65538) share a hash, are no neighbours
+            var v = new Vertex[65539];
+            v[1].Position = new Vector3(0, 0, 0); v[2].Position = new Vector3(0, 0, 1); v[3].Position = new Vector3(1, 0, 0);
+            v[0].Position = new Vector3(5, 0, 0); v[65538].Position = new Vector3(5, 0, 1); v[4].Position = new Vector3(6, 0, 0);
+            var m = new MeshData(v, new[] { new Polygon(PolygonType.Triangle, 0, 3), new Polygon(PolygonType.Triangle, 3, 3) }, new[] { 1, 2, 3, 0, 65538, 4 });
+            m.SmoothMesh(30);
+            Assert.Equal(new[] { 1, 2 }, Groups(m));
         }
     }
 }

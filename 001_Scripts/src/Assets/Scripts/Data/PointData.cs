@@ -240,7 +240,7 @@ namespace HoudiniLite {
         }
 
         protected override Vertex[] GetRandomPointsInternal(int numPoints) {
-            var points = new Vertex[numPoints];
+            var points = new Vertex[m_Vertices.Length == 0 ? 0 : numPoints];
             for (var i = 0; i < points.Length; i++)
                 points[i].Position = m_Vertices[Random.Range(0, m_Vertices.Length)].Position;
             return points;

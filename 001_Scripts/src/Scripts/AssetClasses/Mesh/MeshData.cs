@@ -291,7 +291,7 @@ namespace HoudiniLite
             CalculateLineSizes(tris, out triangleSizes);
             triangleSizes = RandomHelper.CombineWeight(triangleSizes);
 
-            Vertex[] r = new Vertex[numPoints];
+            Vertex[] r = new Vertex[tris.Length == 0 ? 0 : numPoints];
 
             for (int i = 0; i < r.Length; i++)
             {
@@ -342,7 +342,7 @@ namespace HoudiniLite
 
             foreach (var v in m_Polygons)
             {
-                var normal = GetNormal(v);
+                var normal = useNormals ? GetNormal(v) : ((Vector3)direction).normalized;
                 int[] indices = new int[v.Indices.Count];
                 for (int i = 0; i < indices.Length; i++)
                 {
@@ -358,13 +358,13 @@ namespace HoudiniLite
 
             if (extrudeIndividual)
             {
-                return GetIndividualExtrusion((float)distance, divisions, keepBack);
+                return GetIndividualExtrusion((float)distance, divisions, keepBack, useNormals, direction);
             }
 
             return new MeshData(newVertices.ToArray(), newPolys.ToArray(), newIndices.ToArray());
         }
 
-        private MeshData GetIndividualExtrusion(float distance, int divisions, bool keepBack)
+        private MeshData GetIndividualExtrusion(float distance, int divisions, bool keepBack, bool useNormals, Vector3Parameter direction)
         {
             Polygon[] polys = m_Polygons;
             LineStrip[] edgeLines = new LineStrip[m_Polygons.Length];
@@ -373,7 +373,7 @@ namespace HoudiniLite
             for (int j = 0; j < m_Polygons.Length; j++)
             {
                 edgeLines[j] = m_Polygons[j].GetEdge();
-                polyNormals[j] = GetNormal(m_Polygons[j]);
+                polyNormals[j] = useNormals ? GetNormal(m_Polygons[j]) : ((Vector3)direction).normalized;
             }
 
             Vertex[] vertices = CloneVertices();
@@ -646,7 +646,8 @@ namespace HoudiniLite
 
             public override bool Equals(object obj)
             {
-                return obj.GetHashCode() == GetHashCode();
+                var other = (EdgeSegment)obj;
+                return (a == other.a && b == other.b) || (a == other.b && b == other.a);
             }
         }
     }

@@ -401,6 +401,17 @@ namespace HoudiniLite
         private void FlipTrianglesStrip()
         {
             int count = Indices.Count;
+            if (count % 2 == 0)
+            {
+                // Reversing an even strip keeps each triangle's winding: swap each pair instead (each quad's other diagonal)
+                for (int i = 0; i < count - 1; i += 2)
+                {
+                    int pairValue = m_Indices[i];
+                    m_Indices[i] = m_Indices[i + 1];
+                    m_Indices[i + 1] = pairValue;
+                }
+                return;
+            }
             for (int i = 0; i < count - 1 - i; i++)
             {
                 int newValue = m_Indices[i];

@@ -395,7 +395,7 @@ namespace HoudiniLite
                 lineSegmentSizes[i] = RandomHelper.CombineWeight(lineSegmentSizes[i]);
             }
 
-            Vertex[] points = new Vertex[numPoints];
+            Vertex[] points = new Vertex[lineSizes.Length == 0 ? 0 : numPoints];
 
             for (int i = 0; i < points.Length; i++)
             {
@@ -744,6 +744,7 @@ namespace HoudiniLite
             {
                 if (shapeLines == null || shapeLines.Length == 0)
                 {
+                    ++shapeIndex;
                     continue;
                 }
 
