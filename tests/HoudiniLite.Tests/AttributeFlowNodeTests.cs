@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using NodeEditorFramework;
 using UnityEngine;
 using Xunit;
@@ -66,6 +67,8 @@ namespace HoudiniLite.Tests
             var f = Att(canvas.View(node, ("Min", 2f), ("Max", 4f)), (v, h) => v.GetFloat(h));
             Assert.All(f, x => Assert.InRange(x, 2f, 4f));
             Assert.True(f.Distinct().Count() > 5);
+            // Loaded back, as Unity enables a saved node: still the float type
+            typeof(BaseNode).GetMethod("OnEnable", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(node, null);
             Assert.Equal(f, Att(canvas.View(node), (v, h) => v.GetFloat(h)));
             node.Set("Seed", "1");
             Assert.NotEqual(f, Att(canvas.View(node), (v, h) => v.GetFloat(h)));

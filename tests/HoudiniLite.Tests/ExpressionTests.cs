@@ -54,6 +54,14 @@ namespace HoudiniLite.Tests
             Assert.Equal("P.x * 2", ty.Expression);
             c.OnNodeChange(t);
             Assert.Equal(1.5f, Pos(rp).Max(p => p.y));
+
+            // A saved expression that no longer compiles when loaded: the default is used, the text is kept
+            var box1 = c.Add<NodePrimitiveBox>();
+            var sx = box1.Param<FloatParameter>("Sizex");
+            JsonUtility.FromJsonOverwrite("{\"m_Expression\":\"P.x *\"}", sx);
+            c.View(box1);
+            Assert.Equal(0f, Pos(box1).Max(p => p.x));
+            Assert.Equal("P.x *", sx.Expression);
         }
 
         [Fact]

@@ -102,6 +102,8 @@ namespace HoudiniLite
         private void OnDisable()
         {
             OnRemove(this);
+            NodeEditorCallbacks.OnReinstateNode -= OnReinstate;
+            NodeEditorCallbacks.OnRemoveNode -= OnRemove;
         }
 
         protected override void OnCreate()
@@ -150,7 +152,7 @@ namespace HoudiniLite
         {
             if (m_RegisteredParameters.ContainsKey(name))
             {
-                return (T)m_RegisteredParameters[name];
+                return m_RegisteredParameters[name] as T;
             }
             return null;
         }

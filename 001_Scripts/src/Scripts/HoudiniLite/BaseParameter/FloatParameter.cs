@@ -78,7 +78,7 @@ namespace HoudiniLite
                 {
                     if (CompileExpression(after.ToString(CultureInfo.InvariantCulture)))
                     {
-                        StoreUndoRecord(before, after.ToString());
+                        StoreUndoRecord(before, after.ToString(CultureInfo.InvariantCulture));
                     }
                 }
             }

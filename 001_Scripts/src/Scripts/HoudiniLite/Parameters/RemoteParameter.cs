@@ -125,19 +125,16 @@ namespace HoudiniLite
             CultureInfo invariantCulture = Thread.CurrentThread.CurrentCulture;
             Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
 
-            if (type == typeof(FloatParameter))
+            if (type == typeof(FloatParameter) && float.TryParse(m_Value, NumberStyles.Float, CultureInfo.InvariantCulture, out float floatValue))
             {
-                float floatValue = float.Parse(m_Value, CultureInfo.InvariantCulture);
                 m_Value = RapidGUI.RGUI.Field(floatValue, ParameterName).ToString(CultureInfo.InvariantCulture);
             }
-            else if (type == typeof(IntParameter))
+            else if (type == typeof(IntParameter) && int.TryParse(m_Value, out int intValue))
             {
-                int intValue = int.Parse(m_Value);
                 m_Value = RapidGUI.RGUI.Field(intValue, ParameterName).ToString();
             }
-            else if (type == typeof(BoolParameter))
+            else if (type == typeof(BoolParameter) && bool.TryParse(m_Value, out bool boolValue))
             {
-                bool boolValue = bool.Parse(m_Value);
                 m_Value = GUILayout.Toggle(boolValue, ParameterName).ToString();
             }
             else

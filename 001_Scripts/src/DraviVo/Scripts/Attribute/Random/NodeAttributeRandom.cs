@@ -34,7 +34,7 @@ namespace HoudiniLite
         int m_Type = 1;
         static readonly string[] m_Types = new string[] { "int", "float", "vector 3" };
         [SerializeField]
-        int m_CurrentType = -1;
+        int m_CurrentType = 1;
 
         public override string GetID
         {

@@ -81,7 +81,7 @@ namespace HoudiniLite
         }
         private bool TryGetSourceNode(string name, out BaseNode node, out string valueName)
         {
-            if(name.StartsWith("../"))
+            if(name.StartsWith("../") && name.IndexOf('/', 3) > 0)
             {
                 string nodeAccessName = name.Substring(3); //Remove "../"
 

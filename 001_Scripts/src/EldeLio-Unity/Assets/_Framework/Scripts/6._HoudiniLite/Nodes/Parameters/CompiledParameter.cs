@@ -137,7 +137,8 @@ namespace HoudiniLite
             {
                 string temp = Expression;
                 m_Expression = string.Empty;
-                CompileExpression(temp);
+                if (!CompileExpression(temp))
+                    m_Expression = temp;
             }
             
             if(m_eDynamic != null)
