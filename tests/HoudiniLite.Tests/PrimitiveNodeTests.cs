@@ -94,10 +94,10 @@ namespace HoudiniLite.Tests
             Assert.True(line.Closed);
             var v = l.GetPositions();
             Assert.Equal(4, v.Length);
-            Near(V(2, 0, 0), v[0]);
-            Near(V(1, 0, 2), v[1]);
-            Near(V(0, 0, 0), v[2]);
-            Near(V(1, 0, -2), v[3]);
+            Near(V(3, 0, 0), v[0]);
+            Near(V(1, 0, 4), v[1]);
+            Near(V(-1, 0, 0), v[2]);
+            Near(V(1, 0, -4), v[3]);
         }
 
         [Fact]

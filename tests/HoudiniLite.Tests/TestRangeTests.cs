@@ -85,6 +85,12 @@ namespace HoudiniLite.Tests
             for (int i = 0; i < 5; i++)
                 Near(expected[i], v[i]);
             Near(expected[4], player.transform.position);
+
+            // Standing still adds no point
+            Host.SetKey(KeyCode.S, false);
+            Host.SetKey(KeyCode.A, false);
+            Frames(2);
+            Assert.Equal(5, MeshOf(go).vertices.Length);
         }
 
         private static GameObject RampScene(Procedural3DCanvas canvas)
@@ -129,6 +135,12 @@ namespace HoudiniLite.Tests
             Near(Vector3.right, ramp.transform.forward);
             Assert.Equal(new Vector3(-1, 1, 1), ramp.transform.localScale);
             Assert.Equal(new Vector3(0.5f, 1.5f, 0.5f), Max(MeshOf(ramp.gameObject)));
+            // A value that is an expression is edited as text
+            Get<RemoteParameter[]>(ramp, "m_Properties")[0].Value = "1 + 2";
+            Host.Queue("Sizey", "2 * 1.5");
+            Frames(2);
+            Assert.Equal(new Vector3(0.5f, 1.5f, 0.5f), Max(MeshOf(ramp.gameObject)));
+            Assert.Equal("2 * 1.5", Get<RemoteParameter[]>(ramp, "m_Properties")[0].Value);
 
             Host.Queue("Duplicate");
             Frames(2);

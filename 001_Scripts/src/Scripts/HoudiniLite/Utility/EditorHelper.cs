@@ -96,9 +96,16 @@ namespace HoudiniLite
                     m_Descriptions.Add(m_Description);
                     m_Node.RegisterCompiledParameter(variable, m_Name, m_Description);
                 }
+                else
+                    DestroyImmediate(variable);
             }
             if (GUILayout.Button("Close"))
-                Destroy(gameObject);
+            {
+                if (Application.isPlaying)
+                    Destroy(gameObject);
+                else
+                    DestroyImmediate(gameObject);
+            }
         }
     }
 }

@@ -90,8 +90,8 @@ namespace HoudiniLite
 			{
 				float angle = Mathf.PI * 2 * ((float) rawIndex / verts.Length);
 
-                float xPos = Mathf.Cos(angle) / 2 * size.x;
-                float zPos = Mathf.Sin(angle) / 2 * size.y;
+                float xPos = Mathf.Cos(angle) * size.x;
+                float zPos = Mathf.Sin(angle) * size.y;
                 verts[rawIndex] = new Vertex(new Vector3(xPos, 0, zPos) + offset);
 				vertIndices[rawIndex] = rawIndex;
 			}

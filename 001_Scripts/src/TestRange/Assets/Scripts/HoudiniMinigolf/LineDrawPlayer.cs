@@ -74,7 +74,7 @@ public class LineDrawPlayer : MonoBehaviour
             Vector3 oldToSecondToLast = (m_Points[lastPointInd] - m_Points[lastPointInd - 1]).normalized;
             Vector3 oldToNewDir = (transform.position - m_Points[lastPointInd]).normalized;
 
-            if (Vector3.Dot(oldToSecondToLast, oldToNewDir) < m_CosPointAngle)
+            if (oldToNewDir != Vector3.zero && Vector3.Dot(oldToSecondToLast, oldToNewDir) < m_CosPointAngle)
                 m_Points.Add(transform.position);
         }
 

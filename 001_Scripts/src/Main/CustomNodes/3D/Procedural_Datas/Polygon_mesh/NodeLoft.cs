@@ -57,7 +57,7 @@ namespace HoudiniLite
             if (dataIn == null)
             {
                 SetResult(null);
-                m_DataOut.SetValue<LineData>(null);
+                m_DataOut.SetValue<MeshData>(null);
                 return true;
             }
 
