@@ -248,11 +248,11 @@ namespace HoudiniLite
 
                     for (int d = 1; d < divCount; d++)
                     {
-                        Vector3 dir = Vector3.Lerp(newVertices[from].Position, newVertices[to].Position,
+                        Vector3 position = Vector3.Lerp(newVertices[from].Position, newVertices[to].Position,
                             (float) d / divCount);
 
                         newLine.Add(newVertices.Count);
-                        newVertices.Add(new Vertex(dir));
+                        newVertices.Add(new Vertex(position));
                     }
                 }
 
@@ -303,16 +303,16 @@ namespace HoudiniLite
             {
                 foreach (LineStrip list in m_Lines)
                 {
-                    int firstPointIncides = list.Indices[0];
-                    int lastPointIndices = list.Indices.Last();
+                    int firstPointIndex = list.Indices[0];
+                    int lastPointIndex = list.Indices.Last();
 
                     int[] allFirstPointsIndices = new int[numDivisions];
                     int[] allLastPointsIndices = new int[numDivisions];
 
                     for (int j = 0; j < numDivisions; j++)
                     {
-                        allFirstPointsIndices[j] = firstPointIncides + vertexCount * j;
-                        allLastPointsIndices[j] = lastPointIndices + vertexCount * j;
+                        allFirstPointsIndices[j] = firstPointIndex + vertexCount * j;
+                        allLastPointsIndices[j] = lastPointIndex + vertexCount * j;
                     }
 
                     // Side 1
@@ -475,15 +475,15 @@ namespace HoudiniLite
 
             foreach (LineStrip line in m_Lines)
             {
-                int[] copyIndices = line.Indices;
+                int[] pointIndices = line.Indices;
 
                 // Generate vertices
                 int start = newVertices.Count;
 
                 for (int i = 0; i < line.Count; i++)
                 {
-                    d.SetIndex(copyIndices[i]);
-                    fd.SetIndex(copyIndices[i]);
+                    d.SetIndex(pointIndices[i]);
+                    fd.SetIndex(pointIndices[i]);
 
                     Vector3 dir = useNormals
                         ? Vector3.up
@@ -491,7 +491,7 @@ namespace HoudiniLite
 
                     for (int j = 0; j <= divisions; j++)
                     {
-                        var pos = m_Vertices[copyIndices[i]].Position + (float) j / divisions * (float) distance *
+                        var pos = m_Vertices[pointIndices[i]].Position + (float) j / divisions * (float) distance *
                                     dir;
                         newVertices.Add(new Vertex(pos));
                     }
