@@ -288,7 +288,7 @@ namespace HoudiniLite
         {
             int[] tris = GetTriangles();
             float[] triangleSizes;
-            CalculateLineSizes(tris, out triangleSizes);
+            CalculateTriangleSizes(tris, out triangleSizes);
             triangleSizes = RandomHelper.CombineWeight(triangleSizes);
 
             Vertex[] r = new Vertex[tris.Length == 0 ? 0 : numPoints];
@@ -316,7 +316,7 @@ namespace HoudiniLite
 
         }
 
-        private void CalculateLineSizes(int[] triangles, out float[] triangleSizes)
+        private void CalculateTriangleSizes(int[] triangles, out float[] triangleSizes)
         {
             triangleSizes = new float[triangles.Length / 3];
 
