@@ -81,7 +81,7 @@ namespace HoudiniLite
 		//Create the actual geometry here
 		private LineData GetCircle()
 		{
-			Vector2 size = m_Radius;
+			Vector2 radius = m_Radius;
 			Vector3 offset = m_Center;
             
             Vertex[] verts = new Vertex[m_NumSegments];
@@ -90,8 +90,8 @@ namespace HoudiniLite
 			{
 				float angle = Mathf.PI * 2 * ((float) rawIndex / verts.Length);
 
-                float xPos = Mathf.Cos(angle) * size.x;
-                float zPos = Mathf.Sin(angle) * size.y;
+                float xPos = Mathf.Cos(angle) * radius.x;
+                float zPos = Mathf.Sin(angle) * radius.y;
                 verts[rawIndex] = new Vertex(new Vector3(xPos, 0, zPos) + offset);
 				vertIndices[rawIndex] = rawIndex;
 			}
