@@ -122,7 +122,7 @@ namespace HoudiniLite
             string before = new string(m_Value.ToCharArray());
 
             Type type = parameter?.GetType();
-            CultureInfo invariantCulture = Thread.CurrentThread.CurrentCulture;
+            CultureInfo previousCulture = Thread.CurrentThread.CurrentCulture;
             Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
 
             if (type == typeof(FloatParameter) && float.TryParse(m_Value, NumberStyles.Float, CultureInfo.InvariantCulture, out float floatValue))
@@ -142,7 +142,7 @@ namespace HoudiniLite
                 m_Value = RapidGUI.RGUI.Field(m_Value, ParameterName);
             }
 
-            Thread.CurrentThread.CurrentCulture = invariantCulture;
+            Thread.CurrentThread.CurrentCulture = previousCulture;
             return before != m_Value;
         }
     }
