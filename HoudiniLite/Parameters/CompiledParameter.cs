@@ -29,7 +29,7 @@ namespace HoudiniLite
         public string Hash { get => m_Hash ?? (m_Hash = GetHashCode().ToString()); }
         public Rect FieldRect { get => m_FieldRect; }
 
-        public ExpressionContext Context { get => m_CompileContext ?? (m_CompileContext = CompiledParameter<T>.GetNewContext(m_ContextOwner = CreateInstance<VariableDataForwarder>())); }
+        public ExpressionContext Context { get => m_CompileContext ?? (m_CompileContext = GetNewContext(m_ContextOwner = CreateInstance<VariableDataForwarder>())); }
 
         static ExpressionContext GetNewContext(object owner)
         {
@@ -135,10 +135,10 @@ namespace HoudiniLite
             //If for some reason the value wasn't compiled earlier, try to compile it and return default value if it doesn't work
             if (m_eDynamic == null && Expression != string.Empty)
             {
-                string temp = Expression;
+                string storedExpression = Expression;
                 m_Expression = string.Empty;
-                if (!CompileExpression(temp))
-                    m_Expression = temp;
+                if (!CompileExpression(storedExpression))
+                    m_Expression = storedExpression;
             }
             
             if(m_eDynamic != null)
