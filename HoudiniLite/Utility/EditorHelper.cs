@@ -24,10 +24,10 @@ namespace HoudiniLite
             return RGUI.Field(obj, label);
         }
 
-        public static void OpenVariableWindow(BaseNode nullNode, List<CompiledBaseParameter> parameters, List<string> varNames, List<string> descriptions)
+        public static void OpenVariableWindow(BaseNode node, List<CompiledBaseParameter> parameters, List<string> varNames, List<string> descriptions)
         {
-            var window = new GameObject("Variables " + nullNode.Title).AddComponent<VariableWindow>();
-            window.Setup(nullNode, parameters, varNames, descriptions);
+            var window = new GameObject("Variables " + node.Title).AddComponent<VariableWindow>();
+            window.Setup(node, parameters, varNames, descriptions);
         }
     }
 
