@@ -212,17 +212,17 @@ namespace HoudiniLite
 
         public string RegisterNode(string name, BaseNode node)
         {
-            string temp = new string(name.ToCharArray());
+            string uniqueName = new string(name.ToCharArray());
             int i = 1;
-            while (!IsNameValid(temp))
+            while (!IsNameValid(uniqueName))
             {
-                temp = name + i++.ToString();
+                uniqueName = name + i++.ToString();
             }
-            m_RegisteredNodes.Add(temp, node);
+            m_RegisteredNodes.Add(uniqueName, node);
 
             if (Application.isPlaying)
                 Debug.Log("Registered nodes: " + m_RegisteredNodes.Count);
-            return temp;
+            return uniqueName;
         }
 
         public void RemoveNode(string name)
