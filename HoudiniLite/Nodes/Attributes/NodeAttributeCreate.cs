@@ -85,7 +85,7 @@ namespace HoudiniLite
         {
             m_AttributeName = RGUI.Field(m_AttributeName, "Attribute Name");
 
-            bool guiEnabled = GUI.changed;
+            bool guiChanged = GUI.changed;
             GUI.changed = false;
 
             m_Type = CustomVariableHelper.DrawType(m_Type);
@@ -98,7 +98,7 @@ namespace HoudiniLite
             }
 
             m_Value.Field("Value");
-            GUI.changed |= guiEnabled;
+            GUI.changed |= guiChanged;
         }
 
         void UpdateType()

@@ -53,9 +53,9 @@ namespace HoudiniLite
                 m_Type = m_CurrentType;
             }
 
-            m_Seed = m_Seed ?? ScriptableObject.CreateInstance<IntParameter>().Initialize(this).SetInitialValue(0) as IntParameter;
-            m_MinValue = m_MinValue ?? ScriptableObject.CreateInstance<FloatParameter>().Initialize(this).SetInitialValue(0) as FloatParameter;
-            m_MaxValue = m_MaxValue ?? ScriptableObject.CreateInstance<FloatParameter>().Initialize(this).SetInitialValue(1) as FloatParameter;
+            m_Seed = m_Seed ?? ScriptableObject.CreateInstance<IntParameter>().Initialize(this).SetInitialValue(0);
+            m_MinValue = m_MinValue ?? ScriptableObject.CreateInstance<FloatParameter>().Initialize(this).SetInitialValue(0);
+            m_MaxValue = m_MaxValue ?? ScriptableObject.CreateInstance<FloatParameter>().Initialize(this).SetInitialValue(1);
         }
 
         public override bool Calculate()
@@ -92,15 +92,15 @@ namespace HoudiniLite
             m_AttributeName = RGUI.Field(m_AttributeName, "Attribute Name");
             m_Seed.Field("Seed");
 
-            bool guiEnabled = GUI.changed;
+            bool guiChanged = GUI.changed;
             GUI.changed = false;
 
             m_Type = EditorHelper.Selection(m_Type, m_Types, "Variable Type");
 
             if (GUI.changed)
             {
-                GetNode(m_Type, m_CurrentType, ref m_MinValue);
-                GetNode(m_Type, m_CurrentType, ref m_MaxValue);
+                UpdateParameterType(m_Type, m_CurrentType, ref m_MinValue);
+                UpdateParameterType(m_Type, m_CurrentType, ref m_MaxValue);
                 m_CurrentType = m_Type;
                 canvas.OnNodeChange(this);
                 GUIUtility.ExitGUI();
@@ -109,10 +109,10 @@ namespace HoudiniLite
             m_MinValue.Field("Min");
             m_MaxValue.Field("Max");
 
-            GUI.changed |= guiEnabled;
+            GUI.changed |= guiChanged;
         }
 
-        void GetNode(int newType, int currentType, ref CompiledBaseParameter parameter)
+        void UpdateParameterType(int newType, int currentType, ref CompiledBaseParameter parameter)
         {
             if (newType == currentType)
             {
