@@ -90,12 +90,12 @@ namespace HoudiniLite
                 Array.Reverse(result);
             }
 
-            PointData result2 = new PointData(Array.ConvertAll(result, vert => vert.Item1));
+            PointData sortedPoints = new PointData(Array.ConvertAll(result, vert => vert.Item1));
 
             if (m_DataOut)
-                m_DataOut.SetValue(result2); // We can not just set the geometry here because it is a referencetype.
+                m_DataOut.SetValue(sortedPoints); // We can not just set the geometry here because it is a referencetype.
 
-            SetResult(result2);
+            SetResult(sortedPoints);
 
             return true;
         }
