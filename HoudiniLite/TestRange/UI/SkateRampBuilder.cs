@@ -75,8 +75,7 @@ public class SkateRampBuilder : MonoBehaviour
                 RaycastHit hitInfo;
                 if (Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out hitInfo))
                 {
-                    SkateRampEditor skateRampEditor = hitInfo.collider.GetComponent<SkateRampEditor>();
-                    m_SelectedRamp = skateRampEditor;
+                    m_SelectedRamp = hitInfo.collider.GetComponent<SkateRampEditor>();
                 }
                 else
                 {
@@ -131,10 +130,10 @@ public class SkateRampBuilder : MonoBehaviour
         if (!SkateRampSaveHelper.FileIsRamp(loadName))
             return;
 
-        SkateRampEditor[] objs = FindObjectsOfType<SkateRampEditor>();
-        foreach(SkateRampEditor obj in objs)
+        SkateRampEditor[] ramps = FindObjectsOfType<SkateRampEditor>();
+        foreach(SkateRampEditor ramp in ramps)
         {
-            Destroy(obj.gameObject);
+            Destroy(ramp.gameObject);
         }
 
         SkateRampSaveHelper.LoadSkateRamps(m_BasePrefab, loadName);
