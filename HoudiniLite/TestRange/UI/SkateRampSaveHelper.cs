@@ -69,15 +69,15 @@ public static class SkateRampSaveHelper
     /// <param name="loadPath"></param>
     public static void LoadSkateRamps(GameObject baseRampPrefab, string loadPath)
     {
-        string writeData = "";
+        string readData = "";
 
         // Actual byte writing and save name for now
         using (BinaryReader br = new BinaryReader(File.OpenRead(loadPath)))
         {
-            writeData = br.ReadString();
+            readData = br.ReadString();
         }
 
-        RampArrayWrapper wrapper = JsonUtility.FromJson<RampArrayWrapper>(writeData);
+        RampArrayWrapper wrapper = JsonUtility.FromJson<RampArrayWrapper>(readData);
         for (int i = 0; i < wrapper.RampArray.Length; ++i)
         {
             RampSaveData currRamp = wrapper.RampArray[i];
