@@ -364,22 +364,22 @@ namespace HoudiniLite
 
         protected override void DrawNode()
         {
-            bool curEditorNode = NodeEditor.curEditorState.selectedNode == this;
-            bool lastSelectedNode = NodeEditor.curEditorState.lastSelectedNode == this;
-            backgroundColor = curEditorNode ? Color.yellow :
-                lastSelectedNode ? new Color(1, 0.93f, 0.72f) : Color.white;
+            bool isSelected = NodeEditor.curEditorState.selectedNode == this;
+            bool isLastSelected = NodeEditor.curEditorState.lastSelectedNode == this;
+            backgroundColor = isSelected ? Color.yellow :
+                isLastSelected ? new Color(1, 0.93f, 0.72f) : Color.white;
             base.DrawNode();
         }
 
         public override void NodeGUI()
         {
             float h = 20;
-            float h2, y;
-            h2 = rect.width / 2;
+            float halfWidth, y;
+            halfWidth = rect.width / 2;
             y = 0;
             using (new RGUI.ColorScope(m_Pass ? Color.green : Color.white))
             {
-                if (GUI.Button(new Rect(0, y, h2, h), "Pass through"))
+                if (GUI.Button(new Rect(0, y, halfWidth, h), "Pass through"))
                 {
                     m_Pass = !m_Pass;
                     NodeEditor.curEditorState.lastSelectedNode = this;
@@ -391,7 +391,7 @@ namespace HoudiniLite
             }
             using (new RGUI.ColorScope(m_View ? Color.cyan : Color.white))
             {
-                if (GUI.Button(new Rect(h2, y, h2, h), "View"))
+                if (GUI.Button(new Rect(halfWidth, y, halfWidth, h), "View"))
                 {
                     NodeEditorCallbacks.OnSetViewNode(this);
                     NodeEditor.curEditorState.lastSelectedNode = this;

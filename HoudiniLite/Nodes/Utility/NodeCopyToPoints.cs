@@ -64,8 +64,8 @@ namespace HoudiniLite
             int count = verts.Length;
             var geometry = new List<GeometryData>();
 
-            var rot = m_RotationAttribute != string.Empty;
-            var scale = m_ScaleAttribute != string.Empty;
+            var useRotation = m_RotationAttribute != string.Empty;
+            var useScale = m_ScaleAttribute != string.Empty;
             var rotHash = m_RotationAttribute.GetHashCode();
             var scaleHash = m_ScaleAttribute.GetHashCode();
 
@@ -75,10 +75,10 @@ namespace HoudiniLite
                 {
                     var geoClone = geo.Clone();
                     geometry.Add(geoClone);
-                    var rotation = rot
+                    var rotation = useRotation
                         ? Quaternion.Euler(verts[i].GetVector(rotHash))
                         : Quaternion.identity;
-                    var scaleVec = scale
+                    var scaleVec = useScale
                         ? verts[i].GetVector(scaleHash)
                         : Vector3.one;
                     geoClone.TransformVertices(Matrix4x4.TRS(verts[i].Position, rotation, scaleVec));
